@@ -52,9 +52,9 @@ namespace AvControl
             SGBDM.Action(FindForm()
                 , delegate (ContexteFrontEnd c)
                 {
-                result = _ChargeListe(c, Args);
                 lock (this)
                     _LoadTraitment = c.ProgressTraitment;
+                result = _ChargeListe(c, Args);
             }
             , delegate (Traitment t2)
             {

@@ -3,10 +3,16 @@ using System.Threading.Tasks;
 using System.Windows.Forms;
 using DesignProgress;
 using LoadResources;
+using RepGestionBase.Utilitaires;
 using TemplateObjet;
 
 namespace LienSGBDM {
   public static class SGBDM {
+    /// <summary>
+    /// Lien vers la base du central
+    /// </summary>
+    public static readonly Replicateur Replicateur = new Replicateur();
+
     /// <summary>
     /// Exécute Travail en arrière-plan, puis Fin sur le fil de la fenêtre ; une erreur que SurErreur ne prend pas en charge (true) est montrée à l'utilisateur
     /// </summary>
