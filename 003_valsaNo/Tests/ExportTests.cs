@@ -81,4 +81,11 @@ public class ExportTests
 		var lignes = Exporter("Normal", "1,2", "du=2026-12-02", "au=2026-12-03");
 		Assert.Equal(new[] { "02/12/2026", "02/12/2026", "03/12/2026", "03/12/2026" }, lignes.Select(l => l.Split(';')[1]));
 	}
+
+	[Fact]
+	public void FacturesBrouillons_SeulementAvecFc()
+	{
+		Assert.DoesNotContain(Exporter("Normal", "2"), l => l.Contains("ticket 4001"));
+		Assert.Equal(2, Exporter("Normal", "2", "fc").Count(l => l.Contains("ticket 4001")));
+	}
 }
