@@ -21,7 +21,7 @@ namespace Listes {
     /// </summary>
     public bool UneLigneSur_2 { get; set; }
 
-    public Color BackColor_ligne2 { get; set; } = Color.FromArgb(220, 232, 255);
+    private readonly Color _CouleurLigne2 = Color.FromArgb(220, 232, 255);
 
     public BrowseMem() {
       Controls.Add(_Lignes);
@@ -41,7 +41,7 @@ namespace Listes {
       foreach (T Element in Liste ?? new List<T>()) {
         ListViewItem Ligne = new ListViewItem(_Colonnes.Length == 0 ? new[] { Convert.ToString(Element) } : _Colonnes.Select(c => Convert.ToString(c.GetValue(Element))).ToArray());
         if (UneLigneSur_2 && _Lignes.Items.Count % 2 == 1)
-          Ligne.BackColor = BackColor_ligne2;
+          Ligne.BackColor = _CouleurLigne2;
         _Lignes.Items.Add(Ligne);
       }
       _Lignes.EndUpdate();
