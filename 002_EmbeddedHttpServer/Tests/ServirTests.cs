@@ -82,7 +82,7 @@ public class ServirTests : ServeurDeTest
 		Assert.Equal("<p>app</p>", await (await Attendu("/zip/app/index.html", "text/html; charset=utf-8")).Content.ReadAsStringAsync());
 		Assert.Equal("<p>app</p>", await (await Attendu("/zip/app/", "text/html; charset=utf-8")).Content.ReadAsStringAsync());
 		Assert.Contains("jQuery JavaScript Library v2.1.0", await (await Attendu("/core/resources/jquery-2.js", "application/javascript")).Content.ReadAsStringAsync());
-		Assert.Contains("url(images/ui-icons_222222_256x240.png)", await (await Attendu("/core/resources/ui-lightness/jquery-ui.css", "text/css")).Content.ReadAsStringAsync());
+		Assert.Contains("url(\"images/ui-icons_222222_256x240.png\")", await (await Attendu("/core/resources/ui-lightness/jquery-ui.css", "text/css")).Content.ReadAsStringAsync());
 		var image = await (await Attendu("/core/resources/ui-lightness/images/ui-icons_222222_256x240.png", "image/png")).Content.ReadAsByteArrayAsync();
 		Assert.Equal(new byte[] { 0x89, (byte)'P', (byte)'N', (byte)'G' }, image.Take(4));
 	}
@@ -119,10 +119,16 @@ public class ServirTests : ServeurDeTest
 		Serveur.AddResource(new HttpResourceFromStream("/texte.txt", "text/plain; charset=utf-8", () => new MemoryStream(Encoding.UTF8.GetBytes(texte)), false, HttpZipTransferPolicy.Auto));
 		Serveur.Start();
 		var requete = new HttpRequestMessage(HttpMethod.Get, Url("/texte.txt"));
-		requete.Headers.Add("Accept-Encoding", "gzip");
+		requete.Headers.Add("Accept-Encoding", "deflate, gzip");
 		var reponse = await Client.SendAsync(requete);
 		Assert.Equal("gzip", string.Join(",", reponse.Content.Headers.ContentEncoding));
 		Assert.Equal(texte, new StreamReader(new GZipStream(await reponse.Content.ReadAsStreamAsync(), CompressionMode.Decompress)).ReadToEnd());
+		// HEAD : les en-têtes du GET sans corps ; la requête suivante a sa propre réponse
+		var reponses = Brut("HEAD /texte.txt HTTP/1.1\r\nHost: x\r\nConnection: keep-alive\r\n\r\nGET /texte.txt HTTP/1.1\r\nHost: x\r\n\r\n").Split(new[] { "HTTP/1.1 200 OK" }, StringSplitOptions.None);
+		Assert.Equal(3, reponses.Length);
+		Assert.Contains("Content-Length: 1000\r\n", reponses[1]);
+		Assert.EndsWith("\r\n\r\n", reponses[1]);
+		Assert.EndsWith("\r\n\r\n" + texte, reponses[2]);
 		requete = new HttpRequestMessage(HttpMethod.Get, Url("/texte.txt"));
 		requete.Headers.IfModifiedSince = reponse.Content.Headers.LastModified;
 		Assert.Equal(HttpStatusCode.NotModified, (await Client.SendAsync(requete)).StatusCode);

@@ -76,7 +76,7 @@ namespace EmbeddedHttpServer.Core
 					await request.Finalize(_Client, http);
 					var response = new HttpResponse();
 					await AnswerAsync(server, request, response);
-					await response.SendAsync(http, request.KeepAlive, server.ServerTag, server.Traitment.CancellationToken);
+					await response.SendAsync(http, request.KeepAlive, request.Method == "HEAD", server.ServerTag, server.Traitment.CancellationToken);
 					if (!request.KeepAlive) return;
 					request.RequestBodyStream?.CopyTo(Stream.Null);
 					_Request = null;

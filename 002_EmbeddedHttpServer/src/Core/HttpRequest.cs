@@ -384,7 +384,7 @@ namespace EmbeddedHttpServer.Core
                         string[] array2 = text4.Split(',');
                         for (int i = 0; i < array2.Length; i++)
                         {
-                            text4 = array2[i];
+                            text4 = array2[i].Trim();
                             switch (text4)
                             {
                                 case "gzip":

@@ -43,8 +43,8 @@ namespace EmbeddedHttpServer.Core
 			StatusCode = code;
 		}
 
-		/// <summary>		/// Écrit la ligne d'état, les en-têtes puis le corps : avec Content-Length quand sa taille est connue, sinon par morceaux (et gzip)		/// </summary>
-		internal async Task SendAsync(Stream client, bool keepAlive, string serverTag, CancellationToken ct)
+		/// <summary>		/// Écrit la ligne d'état, les en-têtes puis le corps (sauf pour HEAD) : avec Content-Length quand sa taille est connue, sinon par morceaux (et gzip)		/// </summary>
+		internal async Task SendAsync(Stream client, bool keepAlive, bool sansCorps, string serverTag, CancellationToken ct)
 		{
 			var body = _Body is MemoryStream memoire ? new MemoryStream(memoire.ToArray()) : _Body;
 			Headers["Server"] = serverTag;
@@ -61,7 +61,8 @@ namespace EmbeddedHttpServer.Core
 			foreach (string nom in Headers.AllKeys) entete.AppendFormat("{0}: {1}\r\n", nom, Headers[nom]);
 			var octets = Encoding.UTF8.GetBytes(entete.Append("\r\n").ToString());
 			await client.WriteAsync(octets, 0, octets.Length, ct);
-			if (body == null) return;
+			if (sansCorps) body?.Dispose();
+			if (body == null || sansCorps) return;
 			using (body)
 			{
 				if (parMorceaux)
