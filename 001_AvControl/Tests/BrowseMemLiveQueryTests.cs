@@ -60,6 +60,9 @@ public class BrowseMemLiveQueryTests : IDisposable
 		Browse.Reload("SELECT pg_sleep(30)::text");
 		Assert.True(Attendre(() => Information.Visible));
 		Thread.Sleep(500);
+		// La fin de la première requête, annulée, ne doit pas faire oublier la seconde
+		Browse.Reload("SELECT pg_sleep(30)::text");
+		Attendre(() => false, 1);
 		var chrono = Stopwatch.StartNew();
 		Browse.CancelReload();
 		Assert.True(Attendre(() => !Information.Visible, 5));

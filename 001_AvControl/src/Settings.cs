@@ -47,13 +47,14 @@ namespace AvControl
             t.DeactiveLesSaisie = false;
 
             List<T> result = null;
+            ProgressTraitment charge = null;
             CancelReload();
 
             SGBDM.Action(FindForm()
                 , delegate (ContexteFrontEnd c)
                 {
                 lock (this)
-                    _LoadTraitment = c.ProgressTraitment;
+                    _LoadTraitment = charge = c.ProgressTraitment;
                 result = _ChargeListe(c, Args);
             }
             , delegate (Traitment t2)
@@ -62,7 +63,7 @@ namespace AvControl
 
                 GeneListeNonThread();
                 lock (this)
-                    _LoadTraitment = null;
+                    if (_LoadTraitment == charge) _LoadTraitment = null;
             }
             , (t3, ee) =>
             {

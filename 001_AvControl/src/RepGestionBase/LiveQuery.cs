@@ -21,6 +21,7 @@ namespace RepGestionBase {
       try {
         using (NpgsqlConnection Connexion = new NpgsqlConnection(Replicateur.Connexion)) {
           Connexion.Open();
+          Traitment.CancellationToken.ThrowIfCancellationRequested(); // annulé pendant la connexion : la requête ne part pas
           using (NpgsqlCommand Commande = new NpgsqlCommand(Requete, Connexion))
           using (Traitment.CancellationToken.Register(Commande.Cancel))
           using (NpgsqlDataReader Lecteur = Commande.ExecuteReader()) {
