@@ -7,7 +7,7 @@ using Xunit;
 
 public class ExportTests
 {
-	const string Cnx = "Host=127.0.0.1;Username=postgres;Password=postgres;Database=valsa";
+	const string Cnx = "Host=127.0.0.1;Username=postgres;Password=postgres;Database=valsa_tests";
 	readonly string Fichier = Path.GetTempFileName();
 
 	public ExportTests()
@@ -66,8 +66,11 @@ public class ExportTests
 	public void CompteClientManquant_ArreteLExport()
 	{
 		var erreur = new StringWriter();
+		var sortie = Console.Error;
 		Console.SetError(erreur);
-		Assert.Equal(1, Program.Main(new[] { Cnx, "Normal", "1,3", Fichier }));
+		var code = Program.Main(new[] { Cnx, "Normal", "1,3", Fichier });
+		Console.SetError(sortie);
+		Assert.Equal(1, code);
 		Assert.StartsWith("Erreur sur le compte client du Mag. 103 caisse 1 ticket 9001 à la date du ", erreur.ToString());
 		Assert.Equal(false, Sql("SELECT compta FROM entvte WHERE no_entvte = 'V1'"));
 	}
