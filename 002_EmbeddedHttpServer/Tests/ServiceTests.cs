@@ -15,11 +15,12 @@ using Xunit;
 
 public class ServiceTests : ServeurDeTest
 {
-	/// <summary>	/// N'autorise que jean:secret	/// </summary>
+	/// <summary>	/// N'autorise que jean:secret, et les requêtes anonymes tant que Anonymes	/// </summary>
 	class ServeurAutorise : HttpServer
 	{
+		public bool Anonymes = true;
 		public ServeurAutorise() : base("test", new ProgressTraitment()) { }
-		protected override Task<bool> OnRequestAuthorizationAsync(HttpResponse response, string user, string password) => Task.FromResult(user == "jean" && password == "secret");
+		protected override Task<bool> OnRequestAuthorizationAsync(HttpResponse response, string user, string password) => Task.FromResult(user == null ? Anonymes : user == "jean" && password == "secret");
 	}
 
 	/// <summary>	/// Répond la session, le type de lien et l'état de la requête ; /lent attend le signal	/// </summary>
@@ -75,6 +76,10 @@ public class ServiceTests : ServeurDeTest
 	public void Autorisation_401_PuisBanniAuDelaDe20Refus()
 	{
 		Assert.Equal(HttpStatusCode.OK, Autorisation("jean:secret"));
+		((ServeurAutorise)Serveur).Anonymes = false;
+		var anonyme = Client.GetAsync(Url("/etat/")).Result;
+		Assert.Equal(HttpStatusCode.Unauthorized, anonyme.StatusCode);
+		Assert.Equal("Basic", anonyme.Headers.WwwAuthenticate.Single().Scheme);
 		for (int i = 0; i < 20; i++) Assert.Equal(HttpStatusCode.Unauthorized, Autorisation("jean:faux"));
 		Assert.Null(Serveur.GetIsBanned(IPAddress.Loopback));
 		Assert.ThrowsAny<Exception>(() => Autorisation("jean:faux"));

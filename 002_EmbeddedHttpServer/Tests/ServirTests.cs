@@ -106,7 +106,7 @@ public class ServirTests : ServeurDeTest
 		Serveur.AddResource(new Echo());
 		Serveur.Start();
 		var reponses = Brut("POST /echo/a HTTP/1.1\r\nHost: x\r\nConnection: keep-alive\r\nTransfer-Encoding: chunked\r\n\r\n5\r\nBonjo\r\n2\r\nur\r\n0\r\n\r\n"
-			+ "POST /echo/b?a=1 HTTP/1.1\r\nHost: x\r\nContent-Type: application/x-www-form-urlencoded\r\nContent-Length: 15\r\n\r\nnom=Jean+Dupont");
+			+ "POST http://x/echo/b?a=1 HTTP/1.1\r\nHost: x\r\nContent-Type: application/x-www-form-urlencoded\r\nContent-Length: 15\r\n\r\nnom=Jean+Dupont");
 		Assert.Equal(2, reponses.Split(new[] { "HTTP/1.1 200 OK" }, StringSplitOptions.None).Length - 1);
 		Assert.Contains("\r\n\r\nBonjour|HTTP/1.1 200 OK", reponses);
 		Assert.EndsWith("\r\n\r\n|a=1&nom=Jean Dupont", reponses);

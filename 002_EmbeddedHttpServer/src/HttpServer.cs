@@ -621,10 +621,11 @@ namespace EmbeddedHttpServer
 			return await OnRequestAuthorizationAsync(response, user, password);
         }
 
+		/// <summary>		/// user vaut null pour une requête sans identifiants : par défaut elle passe, et aucun identifiant n'est reconnu		/// </summary>
 		protected virtual async Task<bool> OnRequestAuthorizationAsync(HttpResponse response, string user, string password)
         {
 			await Task.Yield();
-			return false;
+			return user == null;
 		}
 		#endregion
 		public DateTime? GetIsBanned(IPAddress address)

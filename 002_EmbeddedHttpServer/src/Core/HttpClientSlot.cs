@@ -98,16 +98,16 @@ namespace EmbeddedHttpServer.Core
 			try
 			{
 				var authorization = request.AuthorizationString;
+				var credentials = new string[] { null, null };
 				if (authorization != null && authorization.StartsWith("Basic ", StringComparison.OrdinalIgnoreCase))
+					credentials = Encoding.UTF8.GetString(Convert.FromBase64String(authorization.Substring(6))).Split(new[] { ':' }, 2);
+				// Sans identifiants, le serveur dit si la requête anonyme passe
+				if (!await server.RequestAuthorizationAsync(response, credentials[0], credentials.Length > 1 ? credentials[1] : ""))
 				{
-					var credentials = Encoding.UTF8.GetString(Convert.FromBase64String(authorization.Substring(6))).Split(new[] { ':' }, 2);
-					if (!await server.RequestAuthorizationAsync(response, credentials[0], credentials.Length > 1 ? credentials[1] : ""))
-					{
-						server.Guard.AddRefusal(_RemoteEndPoint.Address);
-						response.Headers["WWW-Authenticate"] = "Basic realm=\"" + server.InternalName + "\"";
-						server.OnBuildGenericResponsePage(response, HttpStatusCode.Unauthorized);
-						return;
-					}
+					if (credentials[0] != null) server.Guard.AddRefusal(_RemoteEndPoint.Address);
+					response.Headers["WWW-Authenticate"] = "Basic realm=\"" + server.InternalName + "\"";
+					server.OnBuildGenericResponsePage(response, HttpStatusCode.Unauthorized);
+					return;
 				}
 				var resource = server.FetchResource(Uri.UnescapeDataString(request.URI.AbsolutePath));
 				if (resource == null) server.OnBuildGenericResponsePage(response, HttpStatusCode.NotFound);

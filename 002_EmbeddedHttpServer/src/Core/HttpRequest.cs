@@ -322,6 +322,10 @@ namespace EmbeddedHttpServer.Core
                     break;
                 case "host":
                     {
+                        if (_UriLine == null)
+                        {
+                            break;
+                        }
                         StringBuilder stringBuilder = new StringBuilder();
                         if (IsSSL)
                         {
