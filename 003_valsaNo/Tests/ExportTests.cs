@@ -46,7 +46,10 @@ public class ExportTests
 	[Fact]
 	public void EBP_ParVente_LibellesCourtsEtNumerosDeLigne()
 	{
+		Sql("INSERT INTO modreg VALUES (6, 2, 1, NULL, NULL, 0, 0)"); // règlement nul : pas de division par zéro
 		var lignes = Exporter("EBP", "1,2", "entvte");
+		Assert.Contains("4,01/12/2026,JREGLEMENTCLIENT,44587,,\"Mag. 101 caisse 1, TVA acomptes avoirs\",\"\",10.00,D,,EUR,,,5311,", lignes);
+		Assert.Contains("5,01/12/2026,JREGLEMENTCLIENT,44571,,\"Mag. 101 caisse 1, TVA acomptes\",\"\",10.00,C,,EUR,,,5311,", lignes);
 		Assert.Equal("1,01/12/2026,JREGLEMENTCLIENT,411M1,,\"Mag. 101 caisse 1, Client Martin\",\"\",120.50,C,,EUR,,,5311,", lignes[0]);
 		Assert.Equal("1,02/12/2026,JREGLEMENTCLIENT,411000,,\"Mag. 102 caisse 2, Clients divers\",\"\",30.00,D,,EUR,,,,", lignes[5]);
 		Assert.StartsWith("2,02/12/2026,JREGLEMENTCLIENT,512CB,", lignes[6]);
@@ -60,6 +63,8 @@ public class ExportTests
 		Assert.StartsWith("M411000  JR000021226" + new string(' ', 21) + "C-000000003000", lignes[0]);
 		Assert.Equal("EURJRE   Mag. 102 caisse 2 ticket 2001,", lignes[0].Substring(107, 39));
 		Assert.Equal(lignes[0].Length, lignes[1].Length);
+		lignes = Exporter("QuadraCOMPTA", "1");
+		Assert.Contains(lignes, l => l.StartsWith("M44587   JR000011226" + new string(' ', 21) + "C-000000001000" + new string(' ', 52) + "EURJRE"));
 	}
 
 	[Fact]
@@ -73,6 +78,12 @@ public class ExportTests
 		Assert.Equal(1, code);
 		Assert.StartsWith("Erreur sur le compte client du Mag. 103 caisse 1 ticket 9001 à la date du ", erreur.ToString());
 		Assert.Equal(false, Sql("SELECT compta FROM entvte WHERE no_entvte = 'V1'"));
+		Sql("DELETE FROM cpt_compte WHERE compte = '44587'");
+		Console.SetError(erreur = new StringWriter());
+		code = Program.Main(new[] { Cnx, "EBP", "1", Fichier });
+		Console.SetError(sortie);
+		Assert.Equal(1, code);
+		Assert.StartsWith("Erreur sur le compte TVA du Mag. 101 caisse 1 ticket 1001", erreur.ToString());
 	}
 
 	[Fact]

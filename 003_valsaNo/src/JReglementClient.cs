@@ -42,7 +42,7 @@ namespace valsaNo
 			query.AppendFormat("COALESCE((SELECT addstr(cc3_2.compte, '|', cc3_2.libelle) FROM cpt_compte AS cc3_2 WHERE cc3_2.no_familleclient IS null AND cc3_2.no_membre IS null AND cc3_2.lien = {0} AND cc3_2.no_societe = m.no_societe AND cc3_2.quarantaine = 0), '')))))), ", (int)CptLien.PrincipalClient);
 
 
-			query.Append("SUM(mr.rg - (abs(mr.rg)/ mr.rg) * COALESCE((SELECT SUM(COALESCE((elem->>'MontantTVA')::numeric, 0)) AS total_montanttva FROM bon as b1, LATERAL jsonb_array_elements(b1.infotva::jsonb) AS elem WHERE b1.no_bon = b.no_bon), 0)), "); // 6
+			query.Append("SUM(mr.rg - sign(mr.rg) * COALESCE((SELECT SUM(COALESCE((elem->>'MontantTVA')::numeric, 0)) AS total_montanttva FROM bon as b1, LATERAL jsonb_array_elements(b1.infotva::jsonb) AS elem WHERE b1.no_bon = b.no_bon), 0)), "); // 6
 			query.Append("e.no_entvte, ");
 			query.Append("'', "); // r.type_reg
 			query.Append("'', "); // libelle règlement
@@ -200,7 +200,7 @@ namespace valsaNo
 			query.AppendFormat("COALESCE((SELECT addstr(cc3.compte, '|', cc3.libelle) FROM cpt_compte AS cc3 WHERE cc3.no_reglement IS null AND cc3.lien = {0} AND cc3.no_magasin = m.no_magasin AND cc3.quarantaine = 0), ", (int)CptLien.ReglementDivers);
 			query.AppendFormat("COALESCE((SELECT addstr(cc4.compte, '|', cc4.libelle) FROM cpt_compte AS cc4  WHERE cc4.no_reglement IS null AND cc4.lien = {0} AND cc4.no_societe = m.no_societe AND cc4.quarantaine = 0), '')))), ", (int)CptLien.ReglementDivers);
 
-			query.Append("SUM(mr.rg - (abs(mr.rg)/ mr.rg) * COALESCE((SELECT SUM(COALESCE((elem->>'MontantTVA')::numeric, 0)) AS total_montanttva FROM bon as b1, LATERAL jsonb_array_elements(b1.infotva::jsonb) AS elem WHERE b1.no_bon = b.no_bon), 0)), "); // 6
+			query.Append("SUM(mr.rg - sign(mr.rg) * COALESCE((SELECT SUM(COALESCE((elem->>'MontantTVA')::numeric, 0)) AS total_montanttva FROM bon as b1, LATERAL jsonb_array_elements(b1.infotva::jsonb) AS elem WHERE b1.no_bon = b.no_bon), 0)), "); // 6
 			query.Append("e.no_entvte, ");
 			query.Append("r.type_reg, ");
 			query.Append("r.libelle, ");
@@ -373,6 +373,8 @@ namespace valsaNo
 						throw new UEG_Exception(150995031, LoadPack.StringFormat("Erreur sur le compte client du {0} à la date du {1:d}", sLibelle, Reader.GetDateTime(1)));
 					case "2":
 						throw new UEG_Exception(150995031, LoadPack.Translate("Erreur sur le compte règlement du ") + sLibelle);
+					case "3":
+						throw new UEG_Exception(150995031, LoadPack.Translate("Erreur sur le compte TVA du ") + sLibelle);
 					default:
 						break;
 				}
@@ -402,6 +404,7 @@ namespace valsaNo
 			switch (typeligne)
 			{
 				case "1":
+				case "3":
 					if (montant < 0)
 						line.AppendFormat(_Format, "{0:n" + _Data.UserParams.LocalComportement.TailleDecimal.ToString() + "},D", -montant); // 8
 					else
@@ -460,6 +463,8 @@ namespace valsaNo
 						throw new UEG_Exception(150995031, LoadPack.StringFormat("Erreur sur le compte client du {0} à la date du {1:d}", sLibelle, Reader.GetDateTime(1)));
 					case "2":
 						throw new UEG_Exception(150995031, LoadPack.Translate("Erreur sur le compte règlement du ") + sLibelle);
+					case "3":
+						throw new UEG_Exception(150995031, LoadPack.Translate("Erreur sur le compte TVA du ") + sLibelle);
 					default:
 						break;
 				}
@@ -489,6 +494,7 @@ namespace valsaNo
 			switch (typeligne)
 			{
 				case "1":
+				case "3":
 					// On a des 13,4
 					line.AppendFormat(_Format, "C{0:0000000000000;-000000000000;0000000000000}", montant * 100);       // 14 Caracteres, 2 décimales
 					break;
