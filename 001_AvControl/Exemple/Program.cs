@@ -18,7 +18,7 @@ namespace AvControl.Exemple {
     static void Main(string[] args) {
       foreach (string Arg in args) {
         string[] NomValeur = Arg.Split(new[] { '=' }, 2);
-        CurrentUser.Params[NomValeur[0]] = NomValeur[1];
+        CurrentUser.Params[NomValeur[0]] = NomValeur.Length > 1 ? NomValeur[1] : "";
       }
       SGBDM.Replicateur.Connexion = CurrentUser.Params.GetString("ConnexionCentral");
 

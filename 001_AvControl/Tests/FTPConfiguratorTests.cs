@@ -28,6 +28,8 @@ public class FTPConfiguratorTests
 		Assert.Equal(FtpClient.TypeServeur.IMAP, Champ<ComboBox>(autre, "avTypeServeur").SelectedItem);
 		Assert.True(Champ<CheckBox>(autre, "vCheckBoxSSL").Checked);
 		Assert.False(Champ<TextBox>(autre, "vTextBoxPass").UseSystemPasswordChar);
+		autre.URL = VNWURL.FromString("imaps://imap.example/"); // sans port : celui du protocole
+		Assert.Equal("imap.example", Champ<TextBox>(autre, "vTextBoxHost").Text);
 
 		autre.URL = url;
 		Assert.Equal("ftp.example:2121", Champ<TextBox>(autre, "vTextBoxHost").Text);

@@ -20,10 +20,12 @@ namespace NetworkLayer.Utilitaires {
         return null;
       Uri uri = new Uri(url.Trim());
       String[] Infos = uri.UserInfo.Split(new[] { ':' }, 2);
+      bool SSL = false;
       return new VNWURL {
         Protocol = uri.Scheme,
         Host = uri.Host,
-        Port = (UInt16)Math.Max(uri.Port, 0),
+        // Port du protocole quand l'adresse n'en donne pas (ftps, imap, imaps sont inconnus de Uri)
+        Port = uri.Port >= 0 ? (UInt16)uri.Port : FtpClient.PortDefaut(FtpClient.LibelleToProtocole(uri.Scheme, ref SSL), SSL),
         User = Uri.UnescapeDataString(Infos[0]),
         Password = Infos.Length > 1 ? Uri.UnescapeDataString(Infos[1]) : "",
         Path = uri.AbsolutePath
