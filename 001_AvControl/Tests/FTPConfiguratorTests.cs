@@ -45,7 +45,9 @@ public class FTPConfiguratorTests
 		Assert.StartsWith("530 ", Verifier("mauvais"));
 	}
 
-	/// <summary>	/// Clique sur Vérifier (serveur FTP de .ci/run) et rend le texte de la boîte de message	/// </summary>
+	/// <summary>
+	/// Clique sur Vérifier (serveur FTP de .ci/run) et rend le texte de la boîte de message
+	/// </summary>
 	static string Verifier(string motDePasse)
 	{
 		var fenetre = new Form();

@@ -6,8 +6,10 @@ using TemplateObjet;
 
 namespace EmbeddedHttpServer.Exemple
 {
-	/// <summary>	/// Exemple : sert un dossier (à /) et un zip (à /zip) sur 127.0.0.1:PORT jusqu'à Entrée.
-	/// Options : ssl=PORT domaine=DOMAINE [le] (HTTPS, certificat du magasin ou de Let's Encrypt), upnp=IP:PORT (recherche SSDP de la box)	/// </summary>
+	/// <summary>
+	/// Exemple : sert un dossier (à /) et un zip (à /zip) sur 127.0.0.1:PORT jusqu'à Entrée.
+	/// Options : ssl=PORT domaine=DOMAINE [le] (HTTPS, certificat du magasin ou de Let's Encrypt), upnp=IP:PORT (recherche SSDP de la box)
+	/// </summary>
 	static class Program
 	{
 		static void Main(string[] args)

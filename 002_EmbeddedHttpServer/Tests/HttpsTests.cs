@@ -13,7 +13,9 @@ using Xunit;
 
 public class HttpsTests : IDisposable
 {
-	/// <summary>	/// Garde la valeur TXT du défi DNS et le fichier du certificat généré	/// </summary>
+	/// <summary>
+	/// Garde la valeur TXT du défi DNS et le fichier du certificat généré
+	/// </summary>
 	class ServeurLE : HttpServer
 	{
 		public string TXT, Fichier;
@@ -34,7 +36,9 @@ public class HttpsTests : IDisposable
 
 	public void Dispose() => Serveur.StopAsync(1).Wait();
 
-	/// <summary>	/// Demande /ssl en HTTPS : rend la ligne d'état et le certificat présenté	/// </summary>
+	/// <summary>
+	/// Demande /ssl en HTTPS : rend la ligne d'état et le certificat présenté
+	/// </summary>
 	X509Certificate2 Https(string domaine, out string etat)
 	{
 		using (var tcp = new TcpClient("127.0.0.1", Serveur.CurrentlyListenOn[0].Port))

@@ -15,7 +15,9 @@ using Xunit;
 
 public class ServiceTests : ServeurDeTest
 {
-	/// <summary>	/// N'autorise que jean:secret, et les requêtes anonymes tant que Anonymes	/// </summary>
+	/// <summary>
+	/// N'autorise que jean:secret, et les requêtes anonymes tant que Anonymes
+	/// </summary>
 	class ServeurAutorise : HttpServer
 	{
 		public bool Anonymes = true;
@@ -23,7 +25,9 @@ public class ServiceTests : ServeurDeTest
 		protected override Task<bool> OnRequestAuthorizationAsync(HttpResponse response, string user, string password) => Task.FromResult(user == null ? Anonymes : user == "jean" && password == "secret");
 	}
 
-	/// <summary>	/// Répond la session, le type de lien et l'état de la requête ; /lent attend le signal	/// </summary>
+	/// <summary>
+	/// Répond la session, le type de lien et l'état de la requête ; /lent attend le signal
+	/// </summary>
 	class Etat : HttpResource
 	{
 		public readonly ManualResetEventSlim Signal = new ManualResetEventSlim(true);

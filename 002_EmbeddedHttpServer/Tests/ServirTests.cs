@@ -30,7 +30,9 @@ public class ServeurDeTest : IDisposable
 	public string Url(string chemin) => "http://127.0.0.1:" + Port + chemin;
 	public virtual void Dispose() => Serveur.StopAsync(1).Wait();
 
-	/// <summary>	/// Envoie les requêtes telles quelles et rend tout ce que le serveur répond jusqu'à la fermeture	/// </summary>
+	/// <summary>
+	/// Envoie les requêtes telles quelles et rend tout ce que le serveur répond jusqu'à la fermeture
+	/// </summary>
 	public string Brut(string requetes)
 	{
 		using (var tcp = new TcpClient("127.0.0.1", Port))

@@ -4,7 +4,9 @@ using System.Net;
 
 namespace EmbeddedHttpServer
 {
-	/// <summary>	/// Garde du serveur : une adresse qui dépasse maxRefusals refus d'autorisation est bannie banMinutes minutes	/// </summary>
+	/// <summary>
+	/// Garde du serveur : une adresse qui dépasse maxRefusals refus d'autorisation est bannie banMinutes minutes
+	/// </summary>
 	public class HttpGuard
 	{
 		private readonly HttpServer _Server;
@@ -19,7 +21,9 @@ namespace EmbeddedHttpServer
 			_BanMinutes = banMinutes;
 		}
 
-		/// <summary>		/// Compte un refus ; au-delà du maximum, l'adresse est bannie et son compte repart de zéro		/// </summary>
+		/// <summary>
+		/// Compte un refus ; au-delà du maximum, l'adresse est bannie et son compte repart de zéro
+		/// </summary>
 		public void AddRefusal(IPAddress address)
 		{
 			if (_Refusals.AddOrUpdate(address.ToString(), 1, (k, n) => n + 1) <= _MaxRefusals) return;

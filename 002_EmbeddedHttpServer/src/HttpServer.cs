@@ -55,7 +55,9 @@ namespace EmbeddedHttpServer
         }
 
         #region propriétés
-        /// <summary>		/// Permet de trouver les valeurs de toute la configuration du serveur		/// </summary>
+        /// <summary>
+        /// Permet de trouver les valeurs de toute la configuration du serveur
+        /// </summary>
         public HttpConfig Configuration
 		{
             get { return _Configuration; }
@@ -73,10 +75,14 @@ namespace EmbeddedHttpServer
         public X509Certificate2 SSLCertificate { get { return _SSLCertificate; } }
         private X509Certificate2 _SSLCertificate;
 
-		/// <summary>		/// Nom du service dans le système		/// </summary>
+		/// <summary>
+		/// Nom du service dans le système
+		/// </summary>
 		public string InternalName { get; private set; }
 		public virtual string ServerTag { get { return "Polaris " + ProductVersionToString(); } }
-		/// <summary>		/// Points d'accès en cours d'utilisation		/// </summary>
+		/// <summary>
+		/// Points d'accès en cours d'utilisation
+		/// </summary>
 		public ListenAddressDirective[] CurrentlyListenOn
 		{
 			get
@@ -94,9 +100,13 @@ namespace EmbeddedHttpServer
 				return les.ToArray();
 			}
 		}
-		/// <summary>		/// Gestionnaire de sessions en cours		/// </summary>
+		/// <summary>
+		/// Gestionnaire de sessions en cours
+		/// </summary>
 		public HttpSessionsManager SessionsManager { get { return _SessionsManager; } }
-		/// <summary>		/// Gestionnaire de sessions en cours		/// </summary>
+		/// <summary>
+		/// Gestionnaire de sessions en cours
+		/// </summary>
 		public void SetSessionManager(HttpSessionsManager sessionsManager)
 		{
 			_SessionsManager = sessionsManager;
@@ -112,7 +122,9 @@ namespace EmbeddedHttpServer
 		internal HttpSessionsManager _SessionsManager;
 		public readonly logger.ULog Logs;
 
-		/// <summary>		/// Les sous-réseaux des interfaces réseau		/// </summary>
+		/// <summary>
+		/// Les sous-réseaux des interfaces réseau
+		/// </summary>
 		private IPSubnet[] _OurSubnets;
 		private IPAddress[] _IPs6;
 
@@ -203,7 +215,9 @@ namespace EmbeddedHttpServer
 			return names;
 		}
 
-		/// <summary>		/// Charger ou générer un certificat pour le domaine demandé		/// </summary>
+		/// <summary>
+		/// Charger ou générer un certificat pour le domaine demandé
+		/// </summary>
 		/// <param name="domain"></param>
 		/// <param name="useLE"></param>
 		/// <returns></returns>
@@ -621,7 +635,9 @@ namespace EmbeddedHttpServer
 			return await OnRequestAuthorizationAsync(response, user, password);
         }
 
-		/// <summary>		/// user vaut null pour une requête sans identifiants : par défaut elle passe, et aucun identifiant n'est reconnu		/// </summary>
+		/// <summary>
+		/// user vaut null pour une requête sans identifiants : par défaut elle passe, et aucun identifiant n'est reconnu
+		/// </summary>
 		protected virtual async Task<bool> OnRequestAuthorizationAsync(HttpResponse response, string user, string password)
         {
 			await Task.Yield();
@@ -668,7 +684,9 @@ namespace EmbeddedHttpServer
 		}
 
 
-		/// <summary>		/// Découvre s'il s'agit d'un hôte du réseau local		/// </summary>
+		/// <summary>
+		/// Découvre s'il s'agit d'un hôte du réseau local
+		/// </summary>
 		/// <param name="remoteAddr"></param>
 		/// <returns></returns>
 		public LinkType GetLinkType(IPAddress remoteAddr)

@@ -3,7 +3,9 @@ using System.Threading;
 
 namespace EmbeddedHttpServer
 {
-	/// <summary>	/// Compteurs d'une adresse d'écoute	/// </summary>
+	/// <summary>
+	/// Compteurs d'une adresse d'écoute
+	/// </summary>
 	public class IOStats
 	{
 		public long Requests;
@@ -18,10 +20,14 @@ namespace EmbeddedHttpServer
 		}
 	}
 
-	/// <summary>	/// Compteurs par adresse d'écoute (clé : ListenAddressDirective.ToString())	/// </summary>
+	/// <summary>
+	/// Compteurs par adresse d'écoute (clé : ListenAddressDirective.ToString())
+	/// </summary>
 	public class IOStatsCollection : ConcurrentDictionary<string, IOStats>
 	{
-		/// <summary>		/// Copie figée des compteurs		/// </summary>
+		/// <summary>
+		/// Copie figée des compteurs
+		/// </summary>
 		public readonly bool IsCopy;
 
 		public IOStatsCollection(bool isCopy)

@@ -3,7 +3,9 @@ using System.Net;
 
 namespace EmbeddedHttpServer
 {
-	/// <summary>	/// Sous-réseau IPv4 : une adresse et son masque	/// </summary>
+	/// <summary>
+	/// Sous-réseau IPv4 : une adresse et son masque
+	/// </summary>
 	public class IPSubnet
 	{
 		public readonly IPAddress Address;

@@ -13,10 +13,14 @@ using logger;
 
 namespace EmbeddedHttpServer
 {
-	/// <summary>	/// Ouvre les ports d'écoute du serveur sur la box internet (UPnP IGD : recherche SSDP, puis AddPortMapping) et les referme	/// </summary>
+	/// <summary>
+	/// Ouvre les ports d'écoute du serveur sur la box internet (UPnP IGD : recherche SSDP, puis AddPortMapping) et les referme
+	/// </summary>
 	public class UPNPBoxManager
 	{
-		/// <summary>		/// Où envoyer la recherche SSDP (par défaut l'adresse multicast standard)		/// </summary>
+		/// <summary>
+		/// Où envoyer la recherche SSDP (par défaut l'adresse multicast standard)
+		/// </summary>
 		public static IPEndPoint SSDPEndPoint = new IPEndPoint(IPAddress.Parse("239.255.255.250"), 1900);
 
 		public readonly bool IsTLR;
@@ -30,7 +34,9 @@ namespace EmbeddedHttpServer
 			ServiceName = serviceName;
 		}
 
-		/// <summary>		/// Demande à la box de rediriger chaque port d'écoute vers l'adresse de ce poste pour leaseMinutes minutes		/// </summary>
+		/// <summary>
+		/// Demande à la box de rediriger chaque port d'écoute vers l'adresse de ce poste pour leaseMinutes minutes
+		/// </summary>
 		public async Task OpenPortsAsync(ULog logs, ListenAddressDirective[] listens, CancellationToken ct, int leaseMinutes)
 		{
 			try
@@ -56,7 +62,9 @@ namespace EmbeddedHttpServer
 			}
 		}
 
-		/// <summary>		/// Supprime les redirections ouvertes		/// </summary>
+		/// <summary>
+		/// Supprime les redirections ouvertes
+		/// </summary>
 		public async Task CleanUpAsync()
 		{
 			int[] ports;
@@ -69,7 +77,9 @@ namespace EmbeddedHttpServer
 				await SoapAsync("DeletePortMapping", "<NewRemoteHost></NewRemoteHost><NewExternalPort>" + port + "</NewExternalPort><NewProtocol>TCP</NewProtocol>");
 		}
 
-		/// <summary>		/// Recherche SSDP de la box, lecture de sa description : l'URL de contrôle WANIPConnection ; rend l'adresse de ce poste vue de la box (null sans box)		/// </summary>
+		/// <summary>
+		/// Recherche SSDP de la box, lecture de sa description : l'URL de contrôle WANIPConnection ; rend l'adresse de ce poste vue de la box (null sans box)
+		/// </summary>
 		private async Task<IPAddress> FindBoxAsync(CancellationToken ct)
 		{
 			using (var udp = new UdpClient(SSDPEndPoint.AddressFamily))

@@ -9,13 +9,19 @@ using RepCommon;
 
 namespace valsaNo
 {
-	/// <summary>	/// Export d'un journal comptable : lit ses lignes en base, les écrit au format choisi, marque les ventes exportées	/// </summary>
+	/// <summary>
+	/// Export d'un journal comptable : lit ses lignes en base, les écrit au format choisi, marque les ventes exportées
+	/// </summary>
 	internal abstract class ExportJournal
 	{
 		protected readonly Data _Data;
-		/// <summary>		/// Montants sans séparateur de milliers, décimales au point		/// </summary>
+		/// <summary>
+		/// Montants sans séparateur de milliers, décimales au point
+		/// </summary>
 		protected readonly IFormatProvider _Format = new NumberFormatInfo { NumberGroupSeparator = "", NumberDecimalSeparator = "." };
-		/// <summary>		/// Type de la ligne précédente : un type plus petit commence une nouvelle écriture		/// </summary>
+		/// <summary>
+		/// Type de la ligne précédente : un type plus petit commence une nouvelle écriture
+		/// </summary>
 		protected string MaxType = "";
 
 		protected ExportJournal(Data Data)

@@ -8,7 +8,9 @@ namespace valsaNo
 {
 	internal static class Program
 	{
-		/// <summary>		/// valsaNo CONNEXION Normal|EBP|QuadraCOMPTA MAGASIN[,MAGASIN…] FICHIER [options]		/// </summary>
+		/// <summary>
+		/// valsaNo CONNEXION Normal|EBP|QuadraCOMPTA MAGASIN[,MAGASIN…] FICHIER [options]
+		/// </summary>
 		internal static int Main(string[] args)
 		{
 			if (args.Length < 4)

@@ -3,7 +3,9 @@ using System.Reflection;
 
 namespace LoadResources
 {
-	/// <summary>	/// Textes du produit : le pack de langue est le français des sources, rendu tel quel	/// </summary>
+	/// <summary>
+	/// Textes du produit : le pack de langue est le français des sources, rendu tel quel
+	/// </summary>
 	public static class LoadPack
 	{
 		public static string ProductName => "Polaris";
@@ -15,7 +17,9 @@ namespace LoadResources
 		public static string ProductVersionToString() => (Assembly.GetEntryAssembly() ?? typeof(LoadPack).Assembly).GetName().Version.ToString();
 	}
 
-	/// <summary>	/// Exception dont le message est un texte traduit et formaté	/// </summary>
+	/// <summary>
+	/// Exception dont le message est un texte traduit et formaté
+	/// </summary>
 	public class LException : Exception
 	{
 		public LException(Exception inner, string format, params object[] args) : base(LoadPack.StringFormat(format, args), inner) { }

@@ -3,7 +3,9 @@ using LoadResources;
 
 namespace logger
 {
-	/// <summary>	/// Journal d'une opération : écrit sur la sortie d'erreur de la console	/// </summary>
+	/// <summary>
+	/// Journal d'une opération : écrit sur la sortie d'erreur de la console
+	/// </summary>
 	public class ULog
 	{
 		public static readonly ULog AppLog = new ULog(LoadPack.ProductName);

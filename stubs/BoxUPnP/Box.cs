@@ -16,9 +16,13 @@ namespace BoxUPnP
 	public class Box
 	{
 		const string Service = "urn:schemas-upnp-org:service:WANIPConnection:1";
-		/// <summary>		/// Redirections : port externe → "client:port interne description (durée s)"		/// </summary>
+		/// <summary>
+		/// Redirections : port externe → "client:port interne description (durée s)"
+		/// </summary>
 		public readonly ConcurrentDictionary<int, string> Mappings = new ConcurrentDictionary<int, string>();
-		/// <summary>		/// Nombre de AddPortMapping reçus		/// </summary>
+		/// <summary>
+		/// Nombre de AddPortMapping reçus
+		/// </summary>
 		public int Additions;
 		public readonly int SSDPPort;
 		private readonly UdpClient _Ssdp;

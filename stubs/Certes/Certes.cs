@@ -32,7 +32,9 @@ namespace Certes
 		ES256
 	}
 
-	/// <summary>	/// Paire de clés EC P-256	/// </summary>
+	/// <summary>
+	/// Paire de clés EC P-256
+	/// </summary>
 	public class Key
 	{
 		internal readonly AsymmetricCipherKeyPair Pair;
@@ -51,10 +53,14 @@ namespace Certes
 			return texte.ToString();
 		}
 
-		/// <summary>		/// Valeur TXT du défi DNS-01 : base64url(SHA-256(jeton "." empreinte JWK de la clé))		/// </summary>
+		/// <summary>
+		/// Valeur TXT du défi DNS-01 : base64url(SHA-256(jeton "." empreinte JWK de la clé))
+		/// </summary>
 		public string DnsTxt(string token) => Base64Url(Sha256(token + "." + Thumbprint()));
 
-		/// <summary>		/// Empreinte JWK (RFC 7638) de la clé publique		/// </summary>
+		/// <summary>
+		/// Empreinte JWK (RFC 7638) de la clé publique
+		/// </summary>
 		internal string Thumbprint()
 		{
 			var q = ((ECPublicKeyParameters)Pair.Public).Q.Normalize();
@@ -91,7 +97,9 @@ namespace Certes
 		public string CommonName { get; set; }
 	}
 
-	/// <summary>	/// Certificat délivré et celui de l'autorité	/// </summary>
+	/// <summary>
+	/// Certificat délivré et celui de l'autorité
+	/// </summary>
 	public class CertificateChain
 	{
 		internal readonly X509Certificate Certificate;
@@ -117,7 +125,9 @@ namespace Certes
 			_Key = key;
 		}
 
-		/// <summary>		/// Le PFX (PKCS#12) : la clé privée, le certificat et celui de l'autorité		/// </summary>
+		/// <summary>
+		/// Le PFX (PKCS#12) : la clé privée, le certificat et celui de l'autorité
+		/// </summary>
 		public byte[] Build(string friendlyName, string password)
 		{
 			var pfx = new Pkcs12StoreBuilder().Build();
@@ -130,7 +140,9 @@ namespace Certes
 		}
 	}
 
-	/// <summary>	/// Session avec l'autorité, au nom d'un compte (sa clé)	/// </summary>
+	/// <summary>
+	/// Session avec l'autorité, au nom d'un compte (sa clé)
+	/// </summary>
 	public class AcmeContext
 	{
 		private readonly Autorite _Autorite;
@@ -142,7 +154,9 @@ namespace Certes
 			AccountKey = accountKey ?? KeyFactory.NewKey(KeyAlgorithm.ES256);
 		}
 
-		/// <summary>		/// Le compte de la clé ; erreur si l'autorité ne le connaît pas		/// </summary>
+		/// <summary>
+		/// Le compte de la clé ; erreur si l'autorité ne le connaît pas
+		/// </summary>
 		public Task<IAccountContext> Account()
 		{
 			if (!_Autorite.Comptes.Contains(AccountKey.Thumbprint())) throw new InvalidOperationException("compte inconnu de l'autorité");
@@ -159,7 +173,9 @@ namespace Certes
 		public Task<IOrderContext> NewOrder(IList<string> identifiers) => Task.FromResult<IOrderContext>(new Commande(_Autorite, identifiers.ToArray()));
 	}
 
-	/// <summary>	/// L'autorité du processus : sa clé, son certificat, ses comptes	/// </summary>
+	/// <summary>
+	/// L'autorité du processus : sa clé, son certificat, ses comptes
+	/// </summary>
 	internal class Autorite
 	{
 		private static readonly Dictionary<Uri, Autorite> _Autorites = new Dictionary<Uri, Autorite>();
@@ -181,7 +197,9 @@ namespace Certes
 			}
 		}
 
-		/// <summary>		/// Vérifie la CSR et délivre un certificat pour les noms validés, au seul nom commun de la CSR		/// </summary>
+		/// <summary>
+		/// Vérifie la CSR et délivre un certificat pour les noms validés, au seul nom commun de la CSR
+		/// </summary>
 		internal CertificateChain Delivrer(Pkcs10CertificationRequest csr, string[] noms)
 		{
 			if (!csr.Verify()) throw new InvalidOperationException("CSR mal signée");
@@ -190,7 +208,9 @@ namespace Certes
 			return new CertificateChain(Signer(new X509Name("CN=" + cn), csr.GetPublicKey(), noms), Certificat);
 		}
 
-		/// <summary>		/// Certificat signé par la clé de l'autorité : le sien (noms null) ou celui de noms		/// </summary>
+		/// <summary>
+		/// Certificat signé par la clé de l'autorité : le sien (noms null) ou celui de noms
+		/// </summary>
 		private X509Certificate Signer(X509Name sujet, AsymmetricKeyParameter clePublique, string[] noms)
 		{
 			var generateur = new X509V3CertificateGenerator();
@@ -230,7 +250,9 @@ namespace Certes.Acme
 	{
 	}
 
-	/// <summary>	/// Commande d'un certificat pour des noms : une autorisation par nom	/// </summary>
+	/// <summary>
+	/// Commande d'un certificat pour des noms : une autorisation par nom
+	/// </summary>
 	internal class Commande : IOrderContext
 	{
 		private readonly Autorite _Autorite;
@@ -246,7 +268,9 @@ namespace Certes.Acme
 
 		public Task<IEnumerable<AuthorizationContext>> Authorizations() => Task.FromResult<IEnumerable<AuthorizationContext>>(_Autorisations);
 
-		/// <summary>		/// Envoie à l'autorité une CSR (sujet de csr, noms de la commande, signée par key) et rend le certificat délivré		/// </summary>
+		/// <summary>
+		/// Envoie à l'autorité une CSR (sujet de csr, noms de la commande, signée par key) et rend le certificat délivré
+		/// </summary>
 		public Task<CertificateChain> Generate(CsrInfo csr, Key key)
 		{
 			if (_Autorisations.Any(a => a.Challenge.Status != ChallengeStatus.Valid)) throw new InvalidOperationException("noms non validés");
@@ -267,7 +291,9 @@ namespace Certes.Acme
 		public Task<ChallengeContext> Dns() => Task.FromResult(Challenge);
 	}
 
-	/// <summary>	/// Défi DNS-01 : l'autorité du stand-in l'accepte sans interroger de DNS	/// </summary>
+	/// <summary>
+	/// Défi DNS-01 : l'autorité du stand-in l'accepte sans interroger de DNS
+	/// </summary>
 	public class ChallengeContext
 	{
 		internal ChallengeStatus Status = ChallengeStatus.Pending;

@@ -1,6 +1,8 @@
 namespace EmbeddedHttpServer.Constants
 {
-	/// <summary>	/// Où se trouve l'hôte distant par rapport au serveur	/// </summary>
+	/// <summary>
+	/// Où se trouve l'hôte distant par rapport au serveur
+	/// </summary>
 	public enum LinkType
 	{
 		Local,

@@ -11,7 +11,9 @@ using EmbeddedHttpServer.Utils;
 
 namespace EmbeddedHttpServer.Core
 {
-	/// <summary>	/// Une connexion : lit ses requêtes, les fait répondre par les ressources, écrit les réponses	/// </summary>
+	/// <summary>
+	/// Une connexion : lit ses requêtes, les fait répondre par les ressources, écrit les réponses
+	/// </summary>
 	internal class HttpClientSlot
 	{
 		internal readonly HttpServerSlot _AccessPoint;
@@ -28,7 +30,9 @@ namespace EmbeddedHttpServer.Core
 			_LinkType = accessPoint._HttpServer.GetLinkType(_RemoteEndPoint.Address);
 		}
 
-		/// <summary>		/// Le port HTTPS par lequel joindre ce serveur		/// </summary>
+		/// <summary>
+		/// Le port HTTPS par lequel joindre ce serveur
+		/// </summary>
 		public int GuessBestSSLPort() => _AccessPoint._HttpServer.CurrentlyListenOn.Where(l => l.SSL).Select(l => l.Port).DefaultIfEmpty(443).First();
 
 		public void Close() => _Client.Close();

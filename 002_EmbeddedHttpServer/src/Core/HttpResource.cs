@@ -10,7 +10,9 @@ using EmbeddedHttpServer.Constants;
 
 namespace EmbeddedHttpServer.Core
 {
-	/// <summary>	/// Ce que le serveur sert à un chemin (un * y remplace n'importe quelle suite de caractères)	/// </summary>
+	/// <summary>
+	/// Ce que le serveur sert à un chemin (un * y remplace n'importe quelle suite de caractères)
+	/// </summary>
 	public abstract class HttpResource
 	{
 		public string Path { get; }
@@ -20,7 +22,9 @@ namespace EmbeddedHttpServer.Core
 			Path = path.Replace('\\', '/');
 		}
 
-		/// <summary>		/// Répond à la requête dans la réponse		/// </summary>
+		/// <summary>
+		/// Répond à la requête dans la réponse
+		/// </summary>
 		public abstract Task AnswerAsync(HttpRequest request, HttpResponse response);
 
 		public static string GetContentTypeFromFileExtension(string extension)
@@ -45,7 +49,9 @@ namespace EmbeddedHttpServer.Core
 		}
 	}
 
-	/// <summary>	/// Ressource statique lue dans un flux : 304 si le client l'a déjà, gzip selon la politique		/// </summary>
+	/// <summary>
+	/// Ressource statique lue dans un flux : 304 si le client l'a déjà, gzip selon la politique
+	/// </summary>
 	public class HttpResourceFromStream : HttpResource
 	{
 		private readonly string _ContentType;
@@ -115,7 +121,9 @@ namespace EmbeddedHttpServer.Core
 		protected override DateTime LastModified => File.GetLastWriteTimeUtc(_File);
 	}
 
-	/// <summary>	/// Ressources dont le chemin contient des * : la plus longue qui correspond répond	/// </summary>
+	/// <summary>
+	/// Ressources dont le chemin contient des * : la plus longue qui correspond répond
+	/// </summary>
 	public class ResourceDirectory
 	{
 		private readonly List<KeyValuePair<Regex, HttpResource>> _Resources = new List<KeyValuePair<Regex, HttpResource>>();

@@ -9,7 +9,9 @@ using EmbeddedHttpServer.Utils;
 
 namespace EmbeddedHttpServer.Core
 {
-	/// <summary>	/// Réponse à une requête : son code, ses en-têtes et son corps	/// </summary>
+	/// <summary>
+	/// Réponse à une requête : son code, ses en-têtes et son corps
+	/// </summary>
 	public class HttpResponse
 	{
 		private Stream _Body;
@@ -19,7 +21,9 @@ namespace EmbeddedHttpServer.Core
 		public string ContentType { get; private set; } = "";
 		public HttpHeadersCollection Headers { get; } = new HttpHeadersCollection();
 
-		/// <summary>		/// Rend le flux où écrire le corps de la réponse		/// </summary>
+		/// <summary>
+		/// Rend le flux où écrire le corps de la réponse
+		/// </summary>
 		/// <param name="cacheSeconds">Durée de vie en cache (Cache-Control: max-age)</param>
 		public Stream ConfigureResponseStream(string contentType, HttpStatusCode code, int cacheSeconds)
 		{
@@ -34,7 +38,9 @@ namespace EmbeddedHttpServer.Core
 			ConfigureResponse(new MemoryStream(Encoding.UTF8.GetBytes(text)), contentType, code);
 		}
 
-		/// <summary>		/// Corps à envoyer (null : aucun)		/// </summary>
+		/// <summary>
+		/// Corps à envoyer (null : aucun)
+		/// </summary>
 		public void ConfigureResponse(Stream body, string contentType, HttpStatusCode code)
 		{
 			_Body?.Dispose();
@@ -43,7 +49,9 @@ namespace EmbeddedHttpServer.Core
 			StatusCode = code;
 		}
 
-		/// <summary>		/// Écrit la ligne d'état, les en-têtes puis le corps (sauf pour HEAD) : avec Content-Length quand sa taille est connue, sinon par morceaux (et gzip)		/// </summary>
+		/// <summary>
+		/// Écrit la ligne d'état, les en-têtes puis le corps (sauf pour HEAD) : avec Content-Length quand sa taille est connue, sinon par morceaux (et gzip)
+		/// </summary>
 		internal async Task SendAsync(Stream client, bool keepAlive, bool sansCorps, string serverTag, CancellationToken ct)
 		{
 			var body = _Body is MemoryStream memoire ? new MemoryStream(memoire.ToArray()) : _Body;

@@ -7,7 +7,9 @@ using System.Threading.Tasks;
 
 namespace EmbeddedHttpServer.Core
 {
-	/// <summary>	/// Un point d'écoute du serveur et ses connexions	/// </summary>
+	/// <summary>
+	/// Un point d'écoute du serveur et ses connexions
+	/// </summary>
 	internal class HttpServerSlot
 	{
 		internal readonly HttpServer _HttpServer;
@@ -29,7 +31,9 @@ namespace EmbeddedHttpServer.Core
 
 		public void Start() => _Listener.Start();
 
-		/// <summary>		/// Accepte les connexions jusqu'à l'arrêt		/// </summary>
+		/// <summary>
+		/// Accepte les connexions jusqu'à l'arrêt
+		/// </summary>
 		public async Task RunAsync()
 		{
 			while (true)
@@ -49,7 +53,9 @@ namespace EmbeddedHttpServer.Core
 			}
 		}
 
-		/// <summary>		/// Arrête l'écoute, ferme les connexions inactives et laisse timeout secondes aux requêtes en cours		/// </summary>
+		/// <summary>
+		/// Arrête l'écoute, ferme les connexions inactives et laisse timeout secondes aux requêtes en cours
+		/// </summary>
 		public async Task Stop(int timeout)
 		{
 			_Listener.Stop();
@@ -61,7 +67,9 @@ namespace EmbeddedHttpServer.Core
 			CloseClients(null, true);
 		}
 
-		/// <summary>		/// Ferme les connexions de l'adresse, ou toutes		/// </summary>
+		/// <summary>
+		/// Ferme les connexions de l'adresse, ou toutes
+		/// </summary>
 		public void CloseClients(IPAddress address, bool all)
 		{
 			foreach (var client in _Clients.Keys)

@@ -5,13 +5,17 @@ using logger;
 
 namespace EmbeddedHttpServer.Core
 {
-	/// <summary>	/// Session d'un client, retrouvée par son identifiant (paramètre sessionId ou cookie SESSION_ID)	/// </summary>
+	/// <summary>
+	/// Session d'un client, retrouvée par son identifiant (paramètre sessionId ou cookie SESSION_ID)
+	/// </summary>
 	public class HttpSession
 	{
 		public readonly string Id = Guid.NewGuid().ToString("N");
 		public DateTime LastUsed { get; private set; } = DateTime.UtcNow;
 		public IPAddress LastAddress { get; private set; }
-		/// <summary>		/// Journal de la dernière requête de la session		/// </summary>
+		/// <summary>
+		/// Journal de la dernière requête de la session
+		/// </summary>
 		public ULog Logs { get; private set; }
 
 		public void UpdateLastUsed(IPAddress address)
@@ -26,7 +30,9 @@ namespace EmbeddedHttpServer.Core
 		}
 	}
 
-	/// <summary>	/// Les sessions ouvertes	/// </summary>
+	/// <summary>
+	/// Les sessions ouvertes
+	/// </summary>
 	public class HttpSessionsManager
 	{
 		private readonly ConcurrentDictionary<string, HttpSession> _Sessions = new ConcurrentDictionary<string, HttpSession>();
@@ -38,7 +44,9 @@ namespace EmbeddedHttpServer.Core
 			return session;
 		}
 
-		/// <summary>		/// La session de cet identifiant, null si elle n'existe pas		/// </summary>
+		/// <summary>
+		/// La session de cet identifiant, null si elle n'existe pas
+		/// </summary>
 		public HttpSession FetchById(string id) => _Sessions.TryGetValue(id, out HttpSession session) ? session : null;
 	}
 }

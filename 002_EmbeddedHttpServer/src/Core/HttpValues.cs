@@ -5,15 +5,21 @@ using System.Threading.Tasks;
 
 namespace EmbeddedHttpServer.Core
 {
-	/// <summary>	/// En-têtes HTTP : noms sans casse, valeurs d'un même nom jointes par des virgules	/// </summary>
+	/// <summary>
+	/// En-têtes HTTP : noms sans casse, valeurs d'un même nom jointes par des virgules
+	/// </summary>
 	public class HttpHeadersCollection : NameValueCollection
 	{
 	}
 
-	/// <summary>	/// Valeurs nommées : paramètres de l'URL, d'un formulaire, cookies	/// </summary>
+	/// <summary>
+	/// Valeurs nommées : paramètres de l'URL, d'un formulaire, cookies
+	/// </summary>
 	public class HttpValues : NameValueCollection
 	{
-		/// <summary>		/// Lit les paramètres de l'URL, et ceux d'un corps de formulaire (urlencoded) : true quand le corps a été lu		/// </summary>
+		/// <summary>
+		/// Lit les paramètres de l'URL, et ceux d'un corps de formulaire (urlencoded) : true quand le corps a été lu
+		/// </summary>
 		public async Task<bool> FillFromRequestAsync(HttpRequest request)
 		{
 			Fill(request.URI.Query.TrimStart('?'));
@@ -23,7 +29,9 @@ namespace EmbeddedHttpServer.Core
 			return true;
 		}
 
-		/// <summary>		/// Ajoute un cookie "nom=valeur"		/// </summary>
+		/// <summary>
+		/// Ajoute un cookie "nom=valeur"
+		/// </summary>
 		public void GetFromCookieString(string cookie)
 		{
 			Fill(cookie);

@@ -3,7 +3,9 @@ using System.Net;
 
 namespace EmbeddedHttpServer.Exceptions
 {
-	/// <summary>	/// Erreur rendue au client avec son code HTTP	/// </summary>
+	/// <summary>
+	/// Erreur rendue au client avec son code HTTP
+	/// </summary>
 	public class HttpErrorException : Exception
 	{
 		public readonly HttpStatusCode ErrorCode;

@@ -3,7 +3,9 @@ using System.IO;
 
 namespace EmbeddedHttpServer.Utils
 {
-	/// <summary>	/// Lecture limitée aux length premiers octets d'un flux	/// </summary>
+	/// <summary>
+	/// Lecture limitée aux length premiers octets d'un flux
+	/// </summary>
 	public class CappedStream : Stream
 	{
 		private readonly Stream _Source;

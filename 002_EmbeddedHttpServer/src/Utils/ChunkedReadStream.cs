@@ -4,7 +4,9 @@ using System.Text;
 
 namespace EmbeddedHttpServer.Utils
 {
-	/// <summary>	/// Lecture d'un corps en Transfer-Encoding: chunked (les membres d'un flux en lecture seule viennent de CappedStream)	/// </summary>
+	/// <summary>
+	/// Lecture d'un corps en Transfer-Encoding: chunked (les membres d'un flux en lecture seule viennent de CappedStream)
+	/// </summary>
 	public class ChunkedReadStream : CappedStream
 	{
 		private readonly Stream _Source;

@@ -6,7 +6,9 @@ using System.Threading.Tasks;
 
 namespace EmbeddedHttpServer.Utils
 {
-	/// <summary>	/// Écriture d'un corps en Transfer-Encoding: chunked ; FinishAsync écrit le dernier morceau	/// </summary>
+	/// <summary>
+	/// Écriture d'un corps en Transfer-Encoding: chunked ; FinishAsync écrit le dernier morceau
+	/// </summary>
 	public class ChunkedWriteStream : Stream, IAsyncFinishingStream
 	{
 		private readonly Stream _Destination;

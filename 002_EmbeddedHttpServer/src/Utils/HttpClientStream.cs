@@ -6,7 +6,9 @@ using System.Threading.Tasks;
 
 namespace EmbeddedHttpServer.Utils
 {
-	/// <summary>	/// Flux d'une connexion : lu par blocs, en lignes puis en octets ; compte les octets lus et écrits	/// </summary>
+	/// <summary>
+	/// Flux d'une connexion : lu par blocs, en lignes puis en octets ; compte les octets lus et écrits
+	/// </summary>
 	public class HttpClientStream : Stream
 	{
 		private readonly Stream _Flux;
@@ -21,7 +23,9 @@ namespace EmbeddedHttpServer.Utils
 			_Compter = compter;
 		}
 
-		/// <summary>		/// Tout ce qui a été lu depuis le début (valable jusqu'à la fin de la première ligne)		/// </summary>
+		/// <summary>
+		/// Tout ce qui a été lu depuis le début (valable jusqu'à la fin de la première ligne)
+		/// </summary>
 		public byte[] AlreadyRead()
 		{
 			var lus = new byte[_Fin];
@@ -29,7 +33,9 @@ namespace EmbeddedHttpServer.Utils
 			return lus;
 		}
 
-		/// <summary>		/// Lit une ligne (sans CR/LF) ; null à la fin du flux. Une ligne plus longue que le tampon est rendue par morceaux.		/// </summary>
+		/// <summary>
+		/// Lit une ligne (sans CR/LF) ; null à la fin du flux. Une ligne plus longue que le tampon est rendue par morceaux.
+		/// </summary>
 		public async Task<string> ReadLineAsync()
 		{
 			var ligne = new StringBuilder();

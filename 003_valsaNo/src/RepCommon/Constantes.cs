@@ -2,13 +2,17 @@ using System;
 
 namespace RepCommon
 {
-	/// <summary>	/// Journaux comptables exportés	/// </summary>
+	/// <summary>
+	/// Journaux comptables exportés
+	/// </summary>
 	public enum JournauxCompta
 	{
 		JReglementClient
 	}
 
-	/// <summary>	/// Ce à quoi un compte comptable (cpt_compte.lien) est lié	/// </summary>
+	/// <summary>
+	/// Ce à quoi un compte comptable (cpt_compte.lien) est lié
+	/// </summary>
 	public enum CptLien
 	{
 		PrincipalClient = 1,
@@ -18,21 +22,29 @@ namespace RepCommon
 		FamilleTVAGroupeTaxe1 = 5
 	}
 
-	/// <summary>	/// Sens d'un compte comptable (cpt_compte.sens)	/// </summary>
+	/// <summary>
+	/// Sens d'un compte comptable (cpt_compte.sens)
+	/// </summary>
 	public enum CptSens
 	{
 		Debit = 1,
 		Credit = 2
 	}
 
-	/// <summary>	/// Sous-familles réservées	/// </summary>
+	/// <summary>
+	/// Sous-familles réservées
+	/// </summary>
 	public enum CstFamily
 	{
-		/// <summary>		/// Article sans produit : les acomptes		/// </summary>
+		/// <summary>
+		/// Article sans produit : les acomptes
+		/// </summary>
 		ArticleSP = 1
 	}
 
-	/// <summary>	/// Drapeaux d'un mode de règlement (reglement.flag)	/// </summary>
+	/// <summary>
+	/// Drapeaux d'un mode de règlement (reglement.flag)
+	/// </summary>
 	[Flags]
 	public enum ModeReg
 	{

@@ -2,7 +2,9 @@ using System;
 
 namespace TemplateObjet.API
 {
-	/// <summary>	/// Erreur de gestion, avec son code, à montrer à l'utilisateur	/// </summary>
+	/// <summary>
+	/// Erreur de gestion, avec son code, à montrer à l'utilisateur
+	/// </summary>
 	public class UEG_Exception : Exception
 	{
 		public readonly int Code;
