@@ -49,10 +49,7 @@ namespace EmbeddedHttpServer.Core
 
         private StringBuilder _HeaderLine = new StringBuilder();
 
-        private char[] _HeaderSeparator = new char[1]
-        {
-            ':'
-        };
+        private char[] _HeaderSeparator = { ':' };
 
         private HttpValues _QueryData = new HttpValues();
 
@@ -130,10 +127,10 @@ namespace EmbeddedHttpServer.Core
                 if (_RootURI == null)
                 {
                     _RootURI = _URI.ToString();
-                    int num = _RootURI.IndexOf('/', 8);
-                    if (num > 0)
+                    int pathStart = _RootURI.IndexOf('/', 8);
+                    if (pathStart > 0)
                     {
-                        _RootURI = _RootURI.Substring(0, num + 1);
+                        _RootURI = _RootURI.Substring(0, pathStart + 1);
                     }
                 }
                 return _RootURI;
@@ -195,10 +192,9 @@ namespace EmbeddedHttpServer.Core
             {
                 if (_UserAgent.StartsWith("polaris", StringComparison.InvariantCultureIgnoreCase))
                 {
-                    Version result = null;
-                    if (Version.TryParse(_UserAgent.Substring(8), out result))
+                    if (Version.TryParse(_UserAgent.Substring(8), out Version version))
                     {
-                        _VersionPolaris = result;
+                        _VersionPolaris = version;
                     }
                 }
                 else if (_UserAgent == "" || _UserAgent == "unknow" || _UserAgent == "unknown")
@@ -206,7 +202,7 @@ namespace EmbeddedHttpServer.Core
                     _VersionPolaris = new Version(5, 15, 0, 0);
                 }
             }
-            _RequestBodyStream = ((!_Chunked) ? ((Stream)new CappedStream(requestBodyReader, _ContentLength)) : ((Stream)new ChunkedReadStream(requestBodyReader)));
+            _RequestBodyStream = !_Chunked ? new CappedStream(requestBodyReader, _ContentLength) : new ChunkedReadStream(requestBodyReader);
             if (await _QueryData.FillFromRequestAsync(this))
             {
                 _RequestBodyStream.Close();
@@ -215,14 +211,14 @@ namespace EmbeddedHttpServer.Core
             HttpSessionsManager sessionsManager = HttpServer._SessionsManager;
             if (sessionsManager != null)
             {
-                string text = QueryData["sessionId"];
-                if (text == null)
+                string sessionId = QueryData["sessionId"];
+                if (sessionId == null)
                 {
-                    text = Cookies["SESSION_ID"];
+                    sessionId = Cookies["SESSION_ID"];
                 }
-                if (text != null && text != "")
+                if (sessionId != null && sessionId != "")
                 {
-                    _Session = sessionsManager.FetchById(text);
+                    _Session = sessionsManager.FetchById(sessionId);
                     if (_Session != null)
                     {
                         _Session.UpdateLastUsed(_RemoteEndPoint.Address);
@@ -264,12 +260,12 @@ namespace EmbeddedHttpServer.Core
             }
             else
             {
-                string[] array = lineToParse.Split(' ');
-                if (array.Length <= 1)
+                string[] requestLine = lineToParse.Split(' ');
+                if (requestLine.Length <= 1)
                 {
                     return false;
                 }
-                _Method = array[0].ToUpper();
+                _Method = requestLine[0].ToUpper();
                 switch (_Method)
                 {
                     case "GET":
@@ -282,15 +278,14 @@ namespace EmbeddedHttpServer.Core
                     case "OPTIONS":
                     case "DELETE":
                         {
-                            if (array[1].StartsWith("http://", StringComparison.InvariantCulture) || array[1].StartsWith("https://", StringComparison.InvariantCulture))
+                            if (requestLine[1].StartsWith("http://", StringComparison.InvariantCulture) || requestLine[1].StartsWith("https://", StringComparison.InvariantCulture))
                             {
-                                _URI = new Uri(array[1]);
+                                _URI = new Uri(requestLine[1]);
                             }
                             else
                             {
-                                _UriLine = array[1];
+                                _UriLine = requestLine[1];
                             }
-                            _ = array.Length;
                             _Step = 2;
                             break;
                         }
@@ -307,18 +302,18 @@ namespace EmbeddedHttpServer.Core
             {
                 return;
             }
-            string[] array = _HeaderLine.ToString().Split(_HeaderSeparator, 2);
+            string[] header = _HeaderLine.ToString().Split(_HeaderSeparator, 2);
             _HeaderLine = new StringBuilder();
-            string text = array[0].Trim().ToLower();
-            string text2 = "";
-            if (array.Length > 1)
+            string name = header[0].Trim().ToLower();
+            string value = "";
+            if (header.Length > 1)
             {
-                text2 = array[1].Trim();
+                value = header[1].Trim();
             }
-            switch (text)
+            switch (name)
             {
                 case "accept":
-                    _Accept = text2;
+                    _Accept = value;
                     break;
                 case "host":
                     {
@@ -326,22 +321,22 @@ namespace EmbeddedHttpServer.Core
                         {
                             break;
                         }
-                        StringBuilder stringBuilder = new StringBuilder();
+                        StringBuilder uriBuilder = new StringBuilder();
                         if (IsSSL)
                         {
-                            stringBuilder.Append("https://");
+                            uriBuilder.Append("https://");
                         }
                         else
                         {
-                            stringBuilder.Append("http://");
+                            uriBuilder.Append("http://");
                         }
-                        stringBuilder.Append(text2.Trim().ToLower());
-                        stringBuilder.Append(_UriLine);
-                        _URI = new Uri(stringBuilder.ToString());
+                        uriBuilder.Append(value.Trim().ToLower());
+                        uriBuilder.Append(_UriLine);
+                        _URI = new Uri(uriBuilder.ToString());
                         break;
                     }
                 case "connection":
-                    if (text2.ToLower() == "keep-alive")
+                    if (value.ToLower() == "keep-alive")
                     {
                         _KeepAlive = true;
                     }
@@ -351,45 +346,42 @@ namespace EmbeddedHttpServer.Core
                     }
                     break;
                 case "origin":
-                    _Origin = text2;
+                    _Origin = value;
                     break;
                 case "user-agent":
-                    _UserAgent = text2;
+                    _UserAgent = value;
                     break;
                 case "content-type":
-                    _ContentType = text2.Trim().ToLower();
+                    _ContentType = value.Trim().ToLower();
                     break;
                 case "content-length":
-                    _ContentLength = Convert.ToInt64(text2);
+                    _ContentLength = Convert.ToInt64(value);
                     break;
                 case "if-modified-since":
-                    _IfModifiedSince = DateTime.ParseExact(text2, "r", CultureInfo.InvariantCulture, DateTimeStyles.AdjustToUniversal);
+                    _IfModifiedSince = DateTime.ParseExact(value, "r", CultureInfo.InvariantCulture, DateTimeStyles.AdjustToUniversal);
                     break;
                 case "if-none-match":
-                    _IfNoneMatch = text2.Trim();
+                    _IfNoneMatch = value.Trim();
                     break;
                 case "cookie":
                     {
-                        string text5 = text2;
-                        string[] array3 = text5.Split(';');
-                        for (int j = 0; j < array3.Length; j++)
+                        string[] cookies = value.Split(';');
+                        for (int j = 0; j < cookies.Length; j++)
                         {
-                            text5 = array3[j].Trim();
-                            if (text5 != "")
+                            string cookie = cookies[j].Trim();
+                            if (cookie != "")
                             {
-                                _Cookies.GetFromCookieString(text5);
+                                _Cookies.GetFromCookieString(cookie);
                             }
                         }
                         break;
                     }
                 case "accept-encoding":
                     {
-                        string text4 = text2;
-                        string[] array2 = text4.Split(',');
-                        for (int i = 0; i < array2.Length; i++)
+                        string[] encodings = value.Split(',');
+                        for (int i = 0; i < encodings.Length; i++)
                         {
-                            text4 = array2[i].Trim();
-                            switch (text4)
+                            switch (encodings[i].Trim())
                             {
                                 case "gzip":
                                     _AcceptEncoding |= HttpCompressionMethod.gzip;
@@ -403,19 +395,19 @@ namespace EmbeddedHttpServer.Core
                     }
                 case "bytes":
                 case "range":
-                    _RangeRequest = text2.Trim();
+                    _RangeRequest = value.Trim();
                     break;
                 case "transfer-encoding":
-                    if (text2.Trim().ToLower() == "chunked")
+                    if (value.Trim().ToLower() == "chunked")
                     {
                         _Chunked = true;
                     }
                     break;
                 case "authorization":
-                    _AuthorizationString = text2.Trim();
+                    _AuthorizationString = value.Trim();
                     break;
             }
-            Headers.Add(text, text2);
+            Headers.Add(name, value);
         }
 
         public int GetSSLPort()
@@ -431,30 +423,30 @@ namespace EmbeddedHttpServer.Core
         {
             if (_RequestId == null && _URI != null)
             {
-                string text = _URI.ToString();
-                if (text.Length > 1000)
+                string uri = _URI.ToString();
+                if (uri.Length > 1000)
                 {
-                    text = text.Substring(0, 1000) + "…";
+                    uri = uri.Substring(0, 1000) + "…";
                 }
-                string text2 = "o";
-                double num = _RequestLength;
-                if (num > 1000.0)
+                string unit = "o";
+                double size = _RequestLength;
+                if (size > 1000.0)
                 {
-                    num /= 1000.0;
-                    text2 = "ko";
+                    size /= 1000.0;
+                    unit = "ko";
                 }
-                if (num > 1000.0)
+                if (size > 1000.0)
                 {
-                    num /= 1000.0;
-                    text2 = "mo";
+                    size /= 1000.0;
+                    unit = "mo";
                 }
-                if (text2 == "o")
+                if (unit == "o")
                 {
-                    _RequestId = $"{_Method} {text} ({(int)num}{text2}.)";
+                    _RequestId = $"{_Method} {uri} ({(int)size}{unit}.)";
                 }
                 else
                 {
-                    _RequestId = $"{_Method} {text} ({num:F2}{text2}.)";
+                    _RequestId = $"{_Method} {uri} ({size:F2}{unit}.)";
                 }
             }
             if (_RequestId != null)
