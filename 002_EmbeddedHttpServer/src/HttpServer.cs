@@ -68,7 +68,7 @@ namespace EmbeddedHttpServer
             }
         }
         internal HttpConfig _Configuration = new HttpConfig();
-		internal readonly IOStatsCollection _Statitics = new IOStatsCollection(false);
+		internal readonly IOStatsCollection _Statistics = new IOStatsCollection(false);
 		internal bool _UseStatistics = true;
 
         [XmlIgnore]
@@ -184,7 +184,7 @@ namespace EmbeddedHttpServer
         }
 
 		/// <summary>
-		/// Méthode virtuelle permettant au serveur HTTP de notifier l'ajout d'un chanllenge DNS Let's Encrypt
+		/// Méthode virtuelle permettant au serveur HTTP de notifier l'ajout d'un challenge DNS Let's Encrypt
 		/// </summary>
 		/// <param name="dnsChallenge"></param>
 		/// <param name="ct"></param>
@@ -196,18 +196,18 @@ namespace EmbeddedHttpServer
 			var names = new List<string>();
 			if (cert != null)
 			{ 
-				var manualSanExt = cert.Extensions.Cast<X509Extension>().Where((X509Extension n) => n.Oid.Value == "2.5.29.17")
-				.Select((X509Extension n) => new AsnEncodedData(n.Oid, n.RawData))
-				.Select((AsnEncodedData n) => n.Format(true))
+				var manualSanExt = cert.Extensions.Cast<X509Extension>().Where(n => n.Oid.Value == "2.5.29.17")
+				.Select(n => new AsnEncodedData(n.Oid, n.RawData))
+				.Select(n => n.Format(true))
 				.FirstOrDefault();
 				if(manualSanExt != null)
                 {
 					foreach(var line in manualSanExt.Split(new string[] { "\r\n", "\r", "\n" }, StringSplitOptions.None))
                     {
-						GroupCollection groues = Regex.Match(line, @"^(.*)=(.*)").Groups;
-						if(groues.Count > 0 && !string.IsNullOrEmpty(groues[2].Value))
+						GroupCollection groups = Regex.Match(line, @"^(.*)=(.*)").Groups;
+						if(groups.Count > 0 && !string.IsNullOrEmpty(groups[2].Value))
                         {
-							names.Add(groues[2].Value);
+							names.Add(groups[2].Value);
                         }
                     }
                 }
@@ -366,10 +366,10 @@ namespace EmbeddedHttpServer
 				}, prvKey);
 
 				var pfxBuilder = cert.ToPfx(prvKey);
-				var encbuilder = pfxBuilder.Build("domain", "");
-				using (var l = File.Create(certFile))
+				var pfx = pfxBuilder.Build("domain", "");
+				using (var file = File.Create(certFile))
 				{
-					l.Write(encbuilder, 0, encbuilder.Length);
+					file.Write(pfx, 0, pfx.Length);
 				}
 				await OnCertificateGeneratedAsync(certFile, renew, ct);
 			}
@@ -403,7 +403,7 @@ namespace EmbeddedHttpServer
 			}
 			else
 			{
-				_QuickResources.AddOrUpdate(resource.Path, resource, (string key, HttpResource oldValue) => resource);
+				_QuickResources.AddOrUpdate(resource.Path, resource, (key, oldValue) => resource);
 			}
 		}
 
@@ -434,12 +434,12 @@ namespace EmbeddedHttpServer
 				}
 			}
 
-			string namespacePp = nameSpace + ".";
+			string namespacePrefix = nameSpace + ".";
 			foreach (string ressource in assembly.GetManifestResourceNames())
 			{
-				if (ressource.StartsWith(namespacePp))
+				if (ressource.StartsWith(namespacePrefix))
 				{
-					HttpResourceFromManifest res = new HttpResourceFromManifest(Path.Combine(path, ressource.Substring(namespacePp.Length)), ressource, assembly, contentType, cacheNeverExpire);
+					HttpResourceFromManifest res = new HttpResourceFromManifest(Path.Combine(path, ressource.Substring(namespacePrefix.Length)), ressource, assembly, contentType, cacheNeverExpire);
 					AddResource(res);
 				}
 			}
@@ -504,7 +504,7 @@ namespace EmbeddedHttpServer
 			{
 				try
 				{
-					HttpServerSlot ap = new HttpServerSlot(this, new TcpListener(new IPEndPoint(listen.Address, listen.Port)), listen.SSL, _Statitics.GetOrCreateForLAD(listen));
+					HttpServerSlot ap = new HttpServerSlot(this, new TcpListener(new IPEndPoint(listen.Address, listen.Port)), listen.SSL, _Statistics.GetOrCreateForLAD(listen));
 					ap.Start();
 					aps.Add(ap);
 					Logs.Info("démarrage de l'écoute sur {0}", listen.ToString());
@@ -516,14 +516,14 @@ namespace EmbeddedHttpServer
 			}
 			_AccessPoints = aps.ToArray();
 
-			var ubpmgr = _UPNPBoxManager;
-			if (ubpmgr != null) ubpmgr.OpenPortsAsync(Logs, CurrentlyListenOn, Traitment.CancellationToken, 60);
+			var upnpmgr = _UPNPBoxManager;
+			if (upnpmgr != null) upnpmgr.OpenPortsAsync(Logs, CurrentlyListenOn, Traitment.CancellationToken, 60);
 			foreach (var ap in _AccessPoints) ap.RunAsync();
 		}
 
 		public IOStatsCollection GetStatistics()
 		{
-			return _Statitics.Copy();
+			return _Statistics.Copy();
 		}
 
 		public List<HttpUsage> GetUsages()
@@ -546,8 +546,7 @@ namespace EmbeddedHttpServer
 				List<Task> tasks = new List<Task>();
 				foreach (var ap in aps)
 				{
-					var tsk = ap.Stop(timeout);
-					tasks.Add(tsk);
+					tasks.Add(ap.Stop(timeout));
 				}
 				try
 				{
@@ -555,13 +554,13 @@ namespace EmbeddedHttpServer
 				}
 				finally
 				{
-					var ubpmgr = _UPNPBoxManager;
-					if (ubpmgr != null) await ubpmgr.CleanUpAsync();
+					var upnpmgr = _UPNPBoxManager;
+					if (upnpmgr != null) await upnpmgr.CleanUpAsync();
 				}
 			}
 		}
 		public event CompatibilityEventHandler CompatibilityRequired;
-		internal bool OnCompatibiltyRequired(NetworkStream originalStream, TcpClient tcpClient, byte[] alreadyRead)
+		internal bool OnCompatibilityRequired(NetworkStream originalStream, TcpClient tcpClient, byte[] alreadyRead)
 		{
 			if (CompatibilityRequired != null)
 			{
@@ -651,7 +650,7 @@ namespace EmbeddedHttpServer
 				if (end > DateTime.UtcNow) return end;
 				else BanListPurge();
 			}
-			return default(DateTime?);
+			return null;
 		}
 		public void BanListPurge()
 		{
@@ -659,7 +658,7 @@ namespace EmbeddedHttpServer
 			{
 				if (ban.Value < DateTime.UtcNow)
 				{
-					_BanList.TryRemove(ban.Key, out DateTime val);
+					_BanList.TryRemove(ban.Key, out _);
 				}
 			}
 		}
@@ -675,7 +674,7 @@ namespace EmbeddedHttpServer
 
 		public void UnbanIP(IPAddress addr)
 		{
-			_BanList.TryRemove(addr.ToString(), out DateTime val);
+			_BanList.TryRemove(addr.ToString(), out _);
 		}
 
 		public void RefreshSubnets()

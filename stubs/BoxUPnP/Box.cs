@@ -79,7 +79,7 @@ namespace BoxUPnP
 						Mappings[port] = argument("NewInternalClient") + ":" + argument("NewInternalPort") + " " + argument("NewPortMappingDescription") + " (" + argument("NewLeaseDuration") + " s)";
 						Additions++;
 					}
-					else Mappings.TryRemove(port, out string ancien);
+					else Mappings.TryRemove(port, out _);
 					Console.WriteLine("{0} {1} : {2}", action.Name.LocalName, port, string.Join(", ", Mappings.Select(m => m.Key + " → " + m.Value)));
 					reponse = "<?xml version=\"1.0\"?><s:Envelope xmlns:s=\"http://schemas.xmlsoap.org/soap/envelope/\"><s:Body><u:" + action.Name.LocalName + "Response xmlns:u=\"" + Service + "\"/></s:Body></s:Envelope>";
 				}

@@ -71,7 +71,7 @@ namespace EmbeddedHttpServer.Core
 					}
 					if (!valid && first)
 					{
-						handedOver = server.OnCompatibiltyRequired(network, _Client, http.AlreadyRead());
+						handedOver = server.OnCompatibilityRequired(network, _Client, http.AlreadyRead());
 						return;
 					}
 					if (!request._Complete) return;

@@ -49,7 +49,7 @@ namespace EmbeddedHttpServer.Core
 				}
 				var slot = new HttpClientSlot(this, client);
 				_Clients[slot] = true;
-				_ = slot.RunAsync().ContinueWith(t => _Clients.TryRemove(slot, out bool b));
+				_ = slot.RunAsync().ContinueWith(t => _Clients.TryRemove(slot, out _));
 			}
 		}
 
