@@ -47,7 +47,7 @@ namespace valsaNo
 			query.Append("'', "); // r.type_reg
 			query.Append("'', "); // libelle règlement
 			query.Append("COALESCE((SELECT cc1.compte FROM cpt_compte AS cc1 WHERE cc1.no_magasin = m.no_magasin AND cc1.quarantaine = 0 AND cc1.lien = 0), '')"); // 10: Numéro de compte client.
-			query.AppendFormat(", '' "); // 11: code règlement
+			query.Append(", '' "); // 11: code règlement
 			query.Append("FROM modreg AS mr ");
 			query.Append("LEFT JOIN bon AS b USING(no_bon) ");
 			query.Append("LEFT JOIN ligvte AS l ON(l.no_ligvte = mr.no_ligvte) ");
@@ -153,7 +153,7 @@ namespace valsaNo
 				query.Append("0, ");
 			query.AppendFormat("COALESCE((SELECT addstr(cc1.compte, '|', cc1.libelle) FROM cpt_compte AS cc1 WHERE d.no_sous_famille = {2} and  cc1.cpt_acomptetva and cc1.no_groupe_taxe is null AND cc1.no_magasin = m.no_magasin AND cc1.sens = {0} AND cc1.quarantaine = 0), ", (int)CptSens.Debit, (int)CptLien.CompteTVA, (int)CstFamily.ArticleSP);	// 5
 			query.AppendFormat("COALESCE((SELECT addstr(cc2.compte, '|', cc2.libelle) FROM cpt_compte AS cc2 WHERE d.no_sous_famille = {2} and  cc2.cpt_acomptetva and cc2.no_groupe_taxe is null AND cc2.no_societe = m.no_societe AND cc2.sens = {0} AND cc2.quarantaine = 0), ", (int)CptSens.Debit, (int)CptLien.CompteTVAMagasin, (int)CstFamily.ArticleSP);	// 5
-			query.AppendFormat("null)), ");
+			query.Append("null)), ");
 
 			query.Append("SUM(-d.tva),");
 			query.Append("e.no_entvte, ");
@@ -182,7 +182,7 @@ namespace valsaNo
 				query.Append("GROUP BY e.date_vte, m.code_magasin, m.no_magasin, e.caisse % 100, e.no_entvte, d.taxe1, ");
 			query.AppendFormat("COALESCE((SELECT addstr(cc1.compte, '|', cc1.libelle) FROM cpt_compte AS cc1 WHERE d.no_sous_famille = {2} and  cc1.cpt_acomptetva and cc1.no_groupe_taxe is null AND cc1.no_magasin = m.no_magasin AND cc1.sens = {0} AND cc1.quarantaine = 0), ", (int)CptSens.Debit, (int)CptLien.CompteTVA, (int)CstFamily.ArticleSP);
 			query.AppendFormat("COALESCE((SELECT addstr(cc2.compte, '|', cc2.libelle) FROM cpt_compte AS cc2 WHERE d.no_sous_famille = {2} and  cc2.cpt_acomptetva and cc2.no_groupe_taxe is null AND cc2.no_societe = m.no_societe AND cc2.sens = {0} AND cc2.quarantaine = 0), ", (int)CptSens.Debit, (int)CptLien.CompteTVAMagasin, (int)CstFamily.ArticleSP);
-			query.AppendFormat("null)) ");
+			query.Append("null)) ");
 			query.Append(" UNION ALL ");
 
 			// Tiers Client
@@ -481,9 +481,9 @@ namespace valsaNo
 
 			line.Append("M");
 			// Compte
-			line.Append(String.Format("{0}", sNumCompte.PadRight(8)));  // numero de compte sur 8 Caractères											  
+			line.Append(sNumCompte.PadRight(8));  // numero de compte sur 8 Caractères											  
 																	   // Journal
-			line.Append((Journal.ToUpper().Substring(0, 2)));          // Jounal : 2 caractères		
+			line.Append(Journal.ToUpper().Substring(0, 2));          // Journal : 2 caractères		
 			line.Append("000");											// 3 caracteres, numéro de pièce, qui sert à grouper les montants	
 																		// Date
 			line.Append(String.Format("{0:00}{1:00}{2:00}", Reader.GetDateTime(1).Day, Reader.GetDateTime(1).Month, Reader.GetDateTime(1).Year % 100));  // JJMMAA
