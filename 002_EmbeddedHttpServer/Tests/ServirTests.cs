@@ -14,7 +14,9 @@ using ICSharpCode.SharpZipLib.Zip;
 using TemplateObjet;
 using Xunit;
 
-/// <summary>/// Un serveur sur la boucle locale (port libre), arrêté après chaque test/// </summary>
+/// <summary>
+/// Un serveur sur la boucle locale (port libre), arrêté après chaque test
+/// </summary>
 public class ServeurDeTest : IDisposable
 {
 	public readonly HttpServer Serveur;
